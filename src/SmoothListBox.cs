@@ -6,12 +6,6 @@ using System.Threading;
 
 namespace Dallevia.MobileControls
 {
-    /// <summary>
-    /// Raised with the page number the list wants loaded next.
-    /// </summary>
-    public delegate void DataRequestedEventHandler(int Page);
-    public delegate void SmoothListBoxItemEventHandler(object item);
-
     public abstract class SmoothListBox : ScrollableControl
     {
         #region Constants

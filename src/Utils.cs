@@ -139,11 +139,11 @@ namespace Dallevia.MobileControls {
 			Bitmap bmp = null;
 
 			try {
-				bmp = new Bitmap(Width, Height, PixelFormat.Format16bppRgb565);
+				bmp = new Bitmap(Width, Height, PixelFormat.Format32bppRgb);
 			} catch(OutOfMemoryException) {
 				GC.Collect();
 				GC.WaitForPendingFinalizers();
-				bmp = new Bitmap(Width, Height, PixelFormat.Format16bppRgb565);
+				bmp = new Bitmap(Width, Height, PixelFormat.Format32bppRgb);
 			}
 
 			return bmp;

@@ -51,30 +51,4 @@ namespace Dallevia.MobileControls
         /// </summary>
         ShrinkStretch = 5
     }
-
-    /// <summary>
-    /// The type of buffered items.
-    /// </summary>
-    public enum ItemType
-    {
-        /// <summary>
-        /// Previouse page buffered item.
-        /// </summary>
-        PrevPage = 0,
-
-        /// <summary>
-        /// Current content buffered item.
-        /// </summary>
-        Content = 1,
-
-        /// <summary>
-        /// Next page buffered item.
-        /// </summary>
-        NextPage = 2,
-
-        /// <summary>
-        /// The item count for buffered items.
-        /// </summary>
-        Ad = 3
-    }
 }

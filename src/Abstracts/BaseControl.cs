@@ -25,6 +25,7 @@ namespace Dallevia.MobileControls.Abstracts {
         Point _PrevPosition;
         bool _InRecursion;
         Padding _BackgroundPadding;
+        Font _Font;                             // Holds the font given through the Font setter
 
         int _FPS = 6;
         int _AnimationTime = 100;
@@ -374,10 +375,12 @@ namespace Dallevia.MobileControls.Abstracts {
             get { return base.Font; }
             set {
 
-                // Disposes the current font before replacing it. A font shared with another
-                // control would be disposed under it.
-                Utils.DisposeObject(this.Font);
+                // Disposes only the font this setter was given before, never the shared default
+                // font or a font inherited from the parent.
+                Font previous = _Font;
+                _Font = value;
                 base.Font = value; 
+                if (previous != value) Utils.DisposeObject(previous);
             }
         }
 
@@ -896,13 +899,14 @@ namespace Dallevia.MobileControls.Abstracts {
         public event EventHandler BackgroundChanged;
 
         /// <summary>
-        /// Raises the event through Invoke, which runs it on the control's UI thread. Invoke blocks
-        /// until the handlers have run.
+        /// Raises the event on the control's UI thread: through Invoke, which blocks until the
+        /// handlers have run, when called from another thread, and directly otherwise.
         /// </summary>
         protected virtual void OnBackgroundChanged() {
 
             if (this.BackgroundChanged != null) {
-                this.Invoke(this.BackgroundChanged);
+                if (this.InvokeRequired) this.Invoke(this.BackgroundChanged);
+                else this.BackgroundChanged(this, EventArgs.Empty);
             }
         }
 
