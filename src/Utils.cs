@@ -34,15 +34,15 @@ namespace Dallevia.MobileControls {
 			using(Graphics gr = Graphics.FromImage(image)) {
 				IntPtr imageDC = gr.GetHdc();
 				Native.GDI32.StretchBlt(deviceDC,
-					srcRect.X,
-					srcRect.Y,
-					srcRect.Width,
-					srcRect.Height,
-					imageDC,
 					destRect.X,
 					destRect.Y,
 					destRect.Width,
 					destRect.Height,
+					imageDC,
+					srcRect.X,
+					srcRect.Y,
+					srcRect.Width,
+					srcRect.Height,
 					Native.GDI32.TernaryRasterOperations.SRCCOPY);
 
 				gr.ReleaseHdc(imageDC);

@@ -27,6 +27,8 @@ typedef struct {
 typedef struct { int backend; cairo_t *ct; } GraphicsHead;
 
 /* libgdiplus */
+typedef struct { unsigned int GdiplusVersion; void *DebugEventCallback; int SuppressBackgroundThread, SuppressExternalCodecs; } GdiplusStartupInput;
+int GdiplusStartup (unsigned long *token, const GdiplusStartupInput *input, void *output);
 int GdipCreateFromXDrawable_linux (Drawable drawable, Display *display, void **graphics);
 int GdipDeleteGraphics (void *graphics);
 int GdipCreateBitmapFromScan0 (int width, int height, int stride, int format, unsigned char *scan0, void **bitmap);
@@ -63,6 +65,15 @@ static Display *get_display (void)
 	if (!display)
 		display = XOpenDisplay (NULL);
 	return display;
+}
+
+/* A bitmap or window DC may be asked for before System.Drawing has started GDI+. */
+static void start_gdiplus (void)
+{
+	static unsigned long token;
+	GdiplusStartupInput input = { 1, NULL, 0, 0 };
+	if (!token)
+		GdiplusStartup (&token, &input, NULL);
 }
 
 static Dc *find_dc (void *hdc)
@@ -114,6 +125,7 @@ void *GetDC (unsigned long hWnd)
 	Display *dpy = get_display ();
 	if (!dpy)
 		return NULL;
+	start_gdiplus ();
 	if (GdipCreateFromXDrawable_linux (hWnd ? hWnd : DefaultRootWindow (dpy), dpy, &graphics) != 0)
 		return NULL;
 	add_dc (0, graphics);
@@ -218,6 +230,7 @@ int GetCursorPos (POINT *point)
 void *CreateCompatibleBitmap (void *hdc, int width, int height)
 {
 	void *bitmap = NULL;
+	start_gdiplus ();
 	if (GdipCreateBitmapFromScan0 (width, height, 0, PIXEL_FORMAT_32BPP_RGB, NULL, &bitmap) != 0)
 		return NULL;
 	return bitmap;

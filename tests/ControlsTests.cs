@@ -3,8 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Dallevia.MobileControls.Tests
 {
     public class ControlsTests
@@ -63,6 +61,77 @@ namespace Dallevia.MobileControls.Tests
                 Assert.True(bar.Visible);
                 bar.Progress = 0F;
                 Assert.False(bar.Visible);
+            }
+        }
+
+        [Fact]
+        public void LabelTextSizeGrowsWithTheTextAndWraps()
+        {
+            var label = new Label { Text = "Short" };
+            label.Bounds = new Rectangle(0, 0, 150, 20);
+            var small = label.TextSize;
+            label.Text = "Short and longer";
+            var longer = label.TextSize;
+            Assert.True(longer.Width > small.Width && small.Height > 0);
+            label.Text = "A text much too wide to stand on one line of this label";
+            Assert.True(label.TextSize.Height > longer.Height);
+        }
+
+        [Fact]
+        public void CursorPositionIsInClientCoordinates()
+        {
+            var label = new Label();
+            using (Ui.Host(200, 200, label))
+            {
+                label.Bounds = new Rectangle(20, 30, 100, 100);
+                Cursor.Position = label.PointToScreen(new Point(7, 9));
+                Ui.Pump();
+                Assert.Equal(new Point(7, 9), label.CursorPosition);
+            }
+        }
+
+        [Fact]
+        public void LeftRightScrollingLabelScrollsOnlyTextWiderThanIt()
+        {
+            var label = new ScrollingLabel();
+            using (Ui.Host(200, 100, label))
+            {
+                label.Bounds = new Rectangle(0, 0, 100, 20);
+                label.Text = "Fits";
+                var first = Pixels(label.Layout);
+                Ui.Pump(500);
+                Assert.Equal(first, Pixels(label.Layout));
+
+                label.Text = "A text far wider than the label that holds it";
+                first = Pixels(label.Layout);
+                Ui.Pump(500);
+                Assert.NotEqual(first, Pixels(label.Layout));
+            }
+        }
+
+        [Fact]
+        public void UpDownScrollingLabelScrollsByKeysWithinItsText()
+        {
+            var label = new ScrollingLabel { ScrollDirection = ScrollDirection.UpDown };
+            using (Ui.Host(200, 100, label))
+            {
+                label.Bounds = new Rectangle(0, 0, 100, 40);
+                label.Text = "One\nTwo\nThree\nFour\nFive\nSix\nSeven";
+                var top = Pixels(label.Layout);
+                Func<Keys, int[]> press = key =>
+                {
+                    label.DoKeyDown(new KeyEventArgs(key));
+                    label.DoKeyUp(new KeyEventArgs(key));
+                    return Pixels(label.Layout);
+                };
+
+                Assert.NotEqual(top, press(Keys.Down));
+                for (int i = 0; i < 5; i++) press(Keys.Down);
+                var bottom = Pixels(label.Layout);
+                Assert.Equal(bottom, press(Keys.Down));
+                Assert.NotEqual(bottom, press(Keys.Up));
+                for (int i = 0; i < 5; i++) press(Keys.Up);
+                Assert.Equal(top, press(Keys.Up));
             }
         }
 

@@ -1,0 +1,48 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Dallevia.MobileControls.Tests
+{
+    public class UtilsTests
+    {
+        [Fact]
+        public void DrawImageCopiesSourceRectangleToDestinationRectangleScaled()
+        {
+            using (var image = new Bitmap(40, 40))
+            using (var target = new Bitmap(60, 60))
+            {
+                using (var g = Graphics.FromImage(image))
+                {
+                    g.Clear(Color.White);
+                    g.FillRectangle(Brushes.Red, 10, 10, 10, 10);
+                }
+                using (var g = Graphics.FromImage(target))
+                {
+                    g.Clear(Color.Blue);
+                    Utils.DrawImage(image, new Rectangle(10, 10, 10, 10), new Rectangle(30, 30, 20, 20), g);
+                }
+                Assert.Equal(Color.Red.ToArgb(), target.GetPixel(31, 31).ToArgb());
+                Assert.Equal(Color.Red.ToArgb(), target.GetPixel(48, 48).ToArgb());
+                Assert.Equal(Color.Blue.ToArgb(), target.GetPixel(28, 28).ToArgb());
+                Assert.Equal(Color.Blue.ToArgb(), target.GetPixel(52, 52).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void HBitmapsAreMadeResizedAndDisposed()
+        {
+            var hBitmap = Utils.CreateHBitmap(IntPtr.Zero, 30, 20);
+            using (var image = Image.FromHbitmap(hBitmap))
+                Assert.Equal(new Size(30, 20), image.Size);
+
+            using (var form = Ui.Host(100, 100))
+            {
+                Assert.True(Utils.ResizeImage(hBitmap, form.Handle, 40, 30));
+                Assert.False(Utils.ResizeImage(IntPtr.Zero, form.Handle, 40, 30));
+            }
+            Assert.True(Utils.DisposeHBitmap(hBitmap));
+        }
+    }
+}
