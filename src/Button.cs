@@ -107,7 +107,7 @@ namespace Dallevia.MobileControls
 
                             var DestinationRect = new Rectangle(
                                 padding.Left, padding.Top,
-                                Width - padding.Right, Height * 2 - padding.Bottom);
+                                Width - padding.Horizontal, Height * 2 - padding.Vertical);
 
 
                             g.DrawImage(bitmap, DestinationRect, SourceRect,
@@ -198,8 +198,8 @@ namespace Dallevia.MobileControls
 
         protected override void OnClick(EventArgs e)
         {
-            // Clears every pressed grouped sibling, including this one, before the base raises
-            // Click.
+            // Releases every other pressed grouped sibling before the base raises Click, so this
+            // one stays pressed like a radio button.
             if (this.InGroup)
                 UnpressGroupButtons();
 
@@ -217,10 +217,13 @@ namespace Dallevia.MobileControls
         {
             var ParentControl = this.Parent as Abstracts.BaseControl;
             if (ParentControl != null)
-                foreach (Button control in ParentControl.Controls)
-                    if (control != null && control.InGroup
+                foreach (Control child in ParentControl.Controls)
+                {
+                    var control = child as Button;
+                    if (control != null && control != this && control.InGroup
                         && control.Pressed)
                         control.Pressed = false;
+                }
         }
     }
 }

@@ -79,9 +79,8 @@ namespace Dallevia.MobileControls
 
         protected int ItemHeight(int ItemIndex)
         {
-            // ItemIndex equal to Count passes this test and throws on the indexer; a negative
-            // index throws too, which IsItemVisible guards against.
-            if ((_Items.Count == 0) || (ItemIndex > _Items.Count) || !(_Items[ItemIndex] is SmoothListItem))
+            // Any index outside the list, such as -1 for no focused item, has no height.
+            if ((ItemIndex < 0) || (ItemIndex >= _Items.Count) || !(_Items[ItemIndex] is SmoothListItem))
                 return 0;
 
             return (_Items[ItemIndex] as SmoothListItem).Height;
@@ -89,7 +88,7 @@ namespace Dallevia.MobileControls
 
         protected int ItemTop(int ItemIndex)
         {
-            if ((_Items.Count == 0) || (ItemIndex > _Items.Count) || !(_Items[ItemIndex] is SmoothListItem))
+            if ((ItemIndex < 0) || (ItemIndex >= _Items.Count) || !(_Items[ItemIndex] is SmoothListItem))
                 return 0;
 
             return (_Items[ItemIndex] as SmoothListItem).Top;
@@ -198,8 +197,8 @@ namespace Dallevia.MobileControls
                 _FocusedItem = 0;
                 ItemHeight = this.ItemHeight(_FocusedItem);
                 ItemTop = this.ItemTop(_FocusedItem);
-                // With no item focused yet ItemIndex is -1 and this indexer throws.
-                DrawItem(_Items[ItemIndex]);
+                // With no item focused yet ItemIndex is -1 and there is no old item to draw.
+                if (ItemIndex >= 0) DrawItem(_Items[ItemIndex]);
                 DrawItem(_Items[_FocusedItem]);
             }
             else if (e.KeyData == Keys.Right)
@@ -211,7 +210,7 @@ namespace Dallevia.MobileControls
                 _FocusedItem = _Items.Count - 1;
                 ItemHeight = this.ItemHeight(_FocusedItem);
                 ItemTop = this.ItemTop(_FocusedItem);
-                DrawItem(_Items[ItemIndex]);
+                if (ItemIndex >= 0) DrawItem(_Items[ItemIndex]);
                 DrawItem(_Items[_FocusedItem]);
             }
             else if (e.KeyData == Keys.Up)
@@ -228,7 +227,7 @@ namespace Dallevia.MobileControls
                 if (_Items.Count > (_FocusedItem + 1))
                 {
                     _FocusedItem++;
-                    DrawItem(_Items[_FocusedItem - 1]);
+                    if (_FocusedItem > 0) DrawItem(_Items[_FocusedItem - 1]);
                     DrawItem(_Items[_FocusedItem]);
                 }
             }
@@ -295,9 +294,9 @@ namespace Dallevia.MobileControls
                         {
                             var LastFocusedIndex = _FocusedItem;
                             _FocusedItem = index;
-                            // When nothing was focused LastFocusedIndex is -1 and this indexer
-                            // throws.
-                            DrawItem(_Items[LastFocusedIndex]);
+                            // When nothing was focused LastFocusedIndex is -1 and there is no
+                            // old item to draw.
+                            if (LastFocusedIndex >= 0) DrawItem(_Items[LastFocusedIndex]);
                             DrawItem(_Items[_FocusedItem]);
                             ShowCapturedScreen();
                         }
@@ -389,7 +388,7 @@ namespace Dallevia.MobileControls
 
         protected override void OnDrawChildControls(Graphics g)
         {
-            if ((_Items.Count == 0) && (ControlsGraphics != null))
+            if (_Items.Count == 0)
                 using (SolidBrush InfoBrush = new SolidBrush(this.ForeColor))
                 {
                     using (StringFormat sf = new StringFormat())
@@ -397,7 +396,7 @@ namespace Dallevia.MobileControls
                         sf.Alignment = StringAlignment.Center;
                         sf.LineAlignment = StringAlignment.Center;
 
-                        ControlsGraphics.DrawString("No items found.", this.Font, InfoBrush,
+                        g.DrawString("No items found.", this.Font, InfoBrush,
                                                     this.ClientRectangle, sf);
                     }
                 }

@@ -104,12 +104,12 @@ namespace Dallevia.MobileControls {
 		#region Public Methods
 
 		public static int ScaleX(int Value) {
-			// The factor is rounded to a whole number before multiplying, so 1.5 scales by 2.
-			return Value * (int)Math.Round(ScaleFactor.Width);
+			// The product is rounded, so with a factor of 1.5, 10 scales to 15.
+			return (int)Math.Round(Value * ScaleFactor.Width);
 		}
 
 		public static int ScaleY(int Value) {
-			return Value * (int)Math.Round(ScaleFactor.Height);
+			return (int)Math.Round(Value * ScaleFactor.Height);
 		}
 		#endregion
 

@@ -135,6 +135,43 @@ namespace Dallevia.MobileControls.Tests
             }
         }
 
+        [Fact]
+        public void GroupedButtonsActAsARadioGroup()
+        {
+            var panel = new Panel();
+            var one = new Button { InGroup = true, Text = "One" };
+            var two = new Button { InGroup = true, Text = "Two" };
+            panel.Controls.Add(new Label { Text = "Pick" });
+            panel.Controls.Add(one);
+            panel.Controls.Add(two);
+            using (Ui.Host(200, 100, panel))
+            {
+                panel.Bounds = new Rectangle(0, 0, 200, 100);
+                one.Bounds = new Rectangle(0, 30, 90, 30);
+                two.Bounds = new Rectangle(100, 30, 90, 30);
+                Ui.Click(one, 10, 10);
+                Assert.True(one.Pressed);
+                Assert.False(two.Pressed);
+                Ui.Click(two, 10, 10);
+                Assert.False(one.Pressed);
+                Assert.True(two.Pressed);
+            }
+        }
+
+        [Fact]
+        public void BackgroundImageFillsTheAreaInsideItsPadding()
+        {
+            var image = new Bitmap(10, 10);
+            using (var g = Graphics.FromImage(image))
+                g.Clear(Color.Red);
+            var panel = new Panel { Background = image, BackgroundPadding = new Padding(10, 12, 14, 16) };
+            panel.Bounds = new Rectangle(0, 0, 100, 80);
+            var layout = panel.Layout;
+            Func<int, int, bool> red = (x, y) => layout.GetPixel(x, y).G < 128;
+            Assert.True(red(14, 40) && red(82, 40) && red(50, 16) && red(50, 60));
+            Assert.False(red(6, 40) || red(90, 40) || red(50, 8) || red(50, 68));
+        }
+
         internal static int[] Pixels(Bitmap bitmap)
         {
             var pixels = new int[bitmap.Width * bitmap.Height];

@@ -53,6 +53,8 @@ namespace Dallevia.MobileControls.Tests
 
         public static void Click(Control control, int x, int y)
         {
+            // Waits out the double-click time, so each click counts as a single one.
+            Pump(SystemInformation.DoubleClickTime + 50);
             MoveTo(control, x, y);
             Button(true);
             Button(false);

@@ -44,5 +44,26 @@ namespace Dallevia.MobileControls.Tests
             }
             Assert.True(Utils.DisposeHBitmap(hBitmap));
         }
+
+        [Fact]
+        public void ScalingRoundsTheProductOfAFractionalFactor()
+        {
+            var domain = AppDomain.CreateDomain("scale", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(ScaleByOneAndAHalf);
+                Assert.Equal(new[] { 15, 8 }, (int[])domain.GetData("scaled"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        static void ScaleByOneAndAHalf()
+        {
+            Utils.ScaleFactor = new SizeF(1.5F, 1.5F);
+            AppDomain.CurrentDomain.SetData("scaled", new[] { Utils.ScaleX(10), Utils.ScaleY(5) });
+        }
     }
 }

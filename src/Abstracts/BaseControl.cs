@@ -983,12 +983,10 @@ namespace Dallevia.MobileControls.Abstracts {
                         using (Bitmap backgroundImage = Utils.LoadBitmap(this.Background)) {
 
                             Rectangle source = new Rectangle(0, 0, backgroundImage.Width, backgroundImage.Height);
-                            // Width and height subtract only the right and bottom padding. So the
-                            // image is shifted by the left and top padding, and may run past the
-                            // control's edge by that same amount.
+                            // The image fills the area inside the padding on all four sides.
                             Rectangle destination = new Rectangle(padding.Left, padding.Top,
-                                this.Width - padding.Right,
-                                this.Height - padding.Bottom);
+                                this.Width - padding.Horizontal,
+                                this.Height - padding.Vertical);
 
                             g.DrawImage(backgroundImage, destination, source, GraphicsUnit.Pixel);
 
@@ -1141,10 +1139,9 @@ namespace Dallevia.MobileControls.Abstracts {
                 // calling thread for about 96 ms.
                 for (int i = 1; i <= FPS; i++) {
 
-                    // Integer division runs first, so the step is rounded down. A 240-pixel source
-                    // at 6 frames steps 40, 80, ... 240, but a 100-pixel source steps 16 at a time
-                    // and stops at 96.
-                    int rectWidth = Source.Width / FPS * i;
+                    // Multiplies before dividing, so the last frame reaches the full width: a
+                    // 100-pixel source at 6 frames steps 16, 33, ... 100.
+                    int rectWidth = Source.Width * i / FPS;
 
                     // Going backward, the viewport starts from the control's width and moves left
                     // toward the start of the buffer.
@@ -1169,8 +1166,8 @@ namespace Dallevia.MobileControls.Abstracts {
 
         /// <summary>
         /// Plays two halves, each with half the frames and half the time. The first half narrows
-        /// Source about the center, and the second widens Destination from zero. With the defaults,
-        /// each half has 3 frames of 50 / 3 = 16 ms.
+        /// Source about the center, and the second widens Destination from zero to full width. With
+        /// the defaults, frames last 50 / 3 = 16 ms.
         /// </summary>
         protected void ShrinkStretchEfect(Bitmap Source, Bitmap Destination) {
 
@@ -1217,11 +1214,11 @@ namespace Dallevia.MobileControls.Abstracts {
 
                     rect = new Rectangle(0, 0, Destination.Width, Destination.Height);
 
-                    // Grows from width 0 up to (FPS - 1) steps. The last frame falls short of full
-                    // width, and a later repaint must finish the image.
-                    for (int i = 0; i <= FPS - 1; i++) {
+                    // Grows from width 0 up to the full width, so the last frame shows the whole
+                    // destination.
+                    for (int i = 0; i <= FPS; i++) {
 
-                        int rectWidth = this.Width / FPS * i;
+                        int rectWidth = this.Width * i / FPS;
                         int rectLeft = (this.Width - rectWidth) / 2;
 
                         Rectangle rectTemp = new Rectangle(rectLeft, 0, rectWidth, Destination.Height);
@@ -1257,6 +1254,10 @@ namespace Dallevia.MobileControls.Abstracts {
         #region NoneEfect
 
         protected void NoneEfect(Bitmap Destination) {
+
+            // No transition: the destination shows at once.
+            this.OffscreenGraphics.DrawImage(Destination, 0, 0);
+            this.Refresh();
 
         }// end NoneEfect
 
