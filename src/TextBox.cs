@@ -251,7 +251,7 @@ namespace Dallevia.MobileControls
                 //tab
                 case (char)9:
                     // Tab moves focus on and skips the base handler so no key press is reported.
-                    this.SelectNextControl(this, true, false, false, true);
+                    this.Parent.SelectNextControl(this, true, false, false, true);
                     return;
                 default:
                     this.Text += e.KeyChar;

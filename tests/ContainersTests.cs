@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 using Xunit;
@@ -7,11 +8,15 @@ using static Dallevia.MobileControls.Tests.ControlsTests;
 
 namespace Dallevia.MobileControls.Tests
 {
-    /// <summary>A caller's frame: shows what it last drew.</summary>
+    /// <summary>A caller's frame: shows what it last drew and logs its drags.</summary>
     class Page : Frame
     {
+        public readonly List<Point> Drags = new List<Point>();
         public override bool HasBackButton { get { return false; } }
         public Bitmap Shown { get { return OffscreenBitmap; } }
+        protected override void OnDragStart(MouseEventArgs e) { base.OnDragStart(e); Drags.Clear(); }
+        protected override void OnDragMove(MouseEventArgs e) { base.OnDragMove(e); Drags.Add(e.Location); }
+        protected override void OnDragEnd(MouseEventArgs e) { base.OnDragEnd(e); Drags.Add(new Point(1000, 1000)); }
     }
 
     /// <summary>A caller's list: Load takes the number of rows, each drawn in a colour of its own.</summary>
@@ -136,6 +141,83 @@ namespace Dallevia.MobileControls.Tests
                     Assert.Equal(Pixels(one.Layout), Pixels(two.Shown));
                 }
             }
+        }
+
+        [Fact]
+        public void PointerAndCodeDragsReachTheDragHandlers()
+        {
+            var page = new Page();
+            var label = new Label { Text = "Cannot take focus" };
+            page.Controls.Add(label);
+            using (Ui.Host(100, 100, page))
+            {
+                label.Bounds = new Rectangle(0, 0, 100, 150);
+                page.Bounds = new Rectangle(0, 0, 100, 100);
+                Ui.MoveTo(label, 50, 60);
+                Ui.Button(true);
+                Ui.MoveTo(label, 50, 50);
+                Ui.MoveTo(label, 50, 30);
+                Ui.Button(false);
+                Assert.Equal(new Point(0, -20), new Point(page.Drags.Sum(p => p.X) - 1000, page.Drags.Sum(p => p.Y) - 1000));
+                Assert.Equal(new Point(1000, 1000), page.Drags.Last());
+
+                page.DragBy(0, 20);
+                Assert.Equal(new[] { 0, 2, 4, 8, 6, 1000 }, page.Drags.Select(p => p.Y));
+            }
+        }
+
+        [Fact]
+        public void PanelScrollsItsChildrenAndGivesFocusBack()
+        {
+            var panel = new Panel();
+            var box = new TextBox();
+            var far = new Label { Text = "Far" };
+            panel.Controls.Add(box);
+            panel.Controls.Add(far);
+            using (Ui.Host(100, 100, panel))
+            {
+                box.Bounds = new Rectangle(0, 0, 100, 30);
+                far.Bounds = new Rectangle(0, 150, 100, 20);
+                panel.Bounds = new Rectangle(0, 0, 100, 100);
+                Assert.True(panel.IsDraggable);
+                Ui.Click(box, 10, 10);
+
+                panel.DragBy(0, -50);
+                Assert.Equal(100, far.Top);
+                Assert.Equal(-50, box.Top);
+                Assert.True(box.Focused);
+                panel.DragBy(0, -50);
+                Assert.Equal(70, far.Top);
+
+                var before = Pixels(panel.Layout);
+                far.Text = "Changed";
+                panel.UpdateControlsBitmap(far);
+                Assert.NotEqual(before, Pixels(panel.Layout));
+            }
+        }
+
+        [Fact]
+        public void TextBoxClickShowsTheInputPanelAndLiftsTheBoxAboveIt()
+        {
+            InputPanel.Visible = false;
+            var panel = new Panel();
+            var box = new TextBox();
+            var far = new Label { Text = "Far" };
+            panel.Controls.Add(box);
+            panel.Controls.Add(far);
+            using (var form = Ui.Host(200, 200, panel))
+            {
+                form.Location = new Point(0, InputPanel.Instance.VisibleDesktop.Bottom - 200);
+                box.Bounds = new Rectangle(0, 150, 150, 30);
+                far.Bounds = new Rectangle(0, 260, 100, 20);
+                panel.Bounds = new Rectangle(0, 0, 200, 200);
+                Ui.Pump(100);
+                Ui.Click(box, 10, 10);
+                Assert.True(InputPanel.Visible);
+                Assert.True(box.Top < 150);
+                Assert.True(box.PointToScreen(Point.Empty).Y + Utils.ScaleY(50) <= InputPanel.Instance.VisibleDesktop.Bottom);
+            }
+            InputPanel.Visible = false;
         }
     }
 }

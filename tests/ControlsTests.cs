@@ -172,6 +172,36 @@ namespace Dallevia.MobileControls.Tests
             Assert.False(red(6, 40) || red(90, 40) || red(50, 8) || red(50, 68));
         }
 
+        [Fact]
+        public void TextBoxTakesTypedKeys()
+        {
+            var first = new TextBox();
+            var second = new TextBox { MaskSymbol = '*' };
+            using (Ui.Host(200, 100, first, second))
+            {
+                first.Bounds = new Rectangle(0, 0, 150, 30);
+                second.Bounds = new Rectangle(0, 40, 150, 30);
+                Ui.Click(first, 10, 10);
+                Assert.True(first.Focused);
+                Ui.Type('a', 'b', 'c', 0xff08, 0xff0d, 'd');
+                Assert.Equal("abd", first.Text);
+                first.MultiLine = true;
+                Ui.Type(0xff0d, 'e');
+                Assert.Equal("abd\ne", first.Text);
+
+                var withCaret = Pixels(first.Layout);
+                Ui.Type(0xff09);
+                Assert.True(second.Focused);
+                Assert.NotEqual(withCaret, Pixels(first.Layout));
+                Ui.Type('x', 'y');
+                var masked = Pixels(second.Layout);
+                second.Text = "zz";
+                Assert.Equal(masked, Pixels(second.Layout));
+                second.MaskSymbol = '\0';
+                Assert.NotEqual(masked, Pixels(second.Layout));
+            }
+        }
+
         internal static int[] Pixels(Bitmap bitmap)
         {
             var pixels = new int[bitmap.Width * bitmap.Height];
