@@ -219,5 +219,68 @@ namespace Dallevia.MobileControls.Tests
             }
             InputPanel.Visible = false;
         }
+
+        [Fact]
+        public void ListDragScrollsWithMomentumAndRequestsData()
+        {
+            var list = new List();
+            int page = 0;
+            list.DataRequested += p => page = p;
+            using (Ui.Host(200, 200, list))
+            {
+                list.Bounds = new Rectangle(0, 0, 200, 200);
+                list.Load(20);
+                list.DragBy(0, -100);
+                Ui.Pump(1000);
+                Assert.InRange(list.View.Y, 150, 300);
+
+                list.Request(3);
+                Assert.Equal(3, page);
+            }
+        }
+
+        [Fact]
+        public void FramesRaiseTheirLifetimeEventsAndSwitch()
+        {
+            var one = new Page();
+            var two = new Page();
+            var box = new TextBox { Text = "typed" };
+            one.Controls.Add(box);
+            var log = new List<string>();
+            one.Loaded += () => log.Add("loaded");
+            one.Activated += () => log.Add("activated");
+            one.Deactivated += () => log.Add("deactivated");
+            one.Closed += () => log.Add("closed");
+            using (var form = Ui.Host(100, 100, one, two))
+            {
+                one.Bounds = two.Bounds = new Rectangle(0, 0, 100, 100);
+                one.Show();
+                Assert.Equal(new[] { "loaded", "activated" }, log);
+                one.Text = "First";
+                Assert.Equal("First", form.Text);
+                one.Reset();
+                Assert.Equal("", box.Text);
+
+                InputPanel.Visible = true;
+                Assert.Equal(InputPanel.Instance.VisibleDesktop.Height, one.Height);
+                Assert.Equal(100, two.Height);
+
+                one.SwitchTo(two);
+                Assert.False(one.Visible || one.IsActive);
+                Assert.True(two.Visible);
+                Assert.Equal("deactivated", log.Last());
+                two.IsActive = true;
+                InputPanel.Visible = true;
+                Assert.Equal(InputPanel.Instance.VisibleDesktop.Height, two.Height);
+
+                two.SwitchBackTo(one);
+                Assert.False(two.Visible);
+                Assert.True(one.Visible);
+                one.IsActive = true;
+                Assert.Equal("activated", log.Last());
+                one.Dispose();
+                Assert.Equal("closed", log.Last());
+            }
+        }
     }
 }

@@ -202,6 +202,90 @@ namespace Dallevia.MobileControls.Tests
             }
         }
 
+        [Fact]
+        public void HtmlIsStrippedToText()
+        {
+            Assert.Equal("Hello big world\nnext", Label.HtmlToText("<p class=\"a\">Hello\t&nbsp;<b\n>big</b> world\n\nnext</p>"));
+            Assert.Equal("", Label.HtmlToText(null));
+            Assert.Equal("", Label.HtmlToText(""));
+            var label = new Label { HtmlText = "<i>it's</i>" };
+            Assert.Equal("it's", label.Text);
+        }
+
+        [Fact]
+        public void ButtonShowsItsPressedLookAndSlidingOffCancels()
+        {
+            var image = new Bitmap(10, 20);
+            using (var g = Graphics.FromImage(image))
+            {
+                g.Clear(Color.Lime);
+                g.FillRectangle(Brushes.Blue, 0, 10, 10, 10);
+            }
+            var button = new Button { Background = image };
+            using (Ui.Host(200, 100, button))
+            {
+                button.Bounds = new Rectangle(10, 10, 80, 30);
+                Func<Color> look = () => button.Layout.GetPixel(5, 15);
+                Assert.Equal(Color.Lime.ToArgb(), look().ToArgb());
+                Ui.MoveTo(button, 40, 15);
+                Ui.Button(true);
+                Assert.True(button.Pressed);
+                Assert.Equal(Color.Blue.ToArgb(), look().ToArgb());
+                Ui.MoveTo(button, 150, 15);
+                Assert.False(button.Pressed);
+                Ui.Button(false);
+                Assert.Equal(Color.Lime.ToArgb(), look().ToArgb());
+            }
+        }
+
+        [Fact]
+        public void PictureBoxCheckboxAndProgressBarDrawTheirParts()
+        {
+            var picture = new PictureBox();
+            var box = new Checkbox { Image = new Bitmap(16, 16) };
+            var bar = new ProgressBar();
+            using (var g = Graphics.FromImage(box.Image))
+                g.Clear(Color.Lime);
+            using (Ui.Host(200, 100, picture, box, bar))
+            {
+                picture.Bounds = new Rectangle(0, 0, 20, 20);
+                box.Bounds = new Rectangle(0, 30, 100, 20);
+                bar.Bounds = new Rectangle(0, 60, 100, 20);
+                var image = new Bitmap(10, 10);
+                using (var g = Graphics.FromImage(image))
+                    g.Clear(Color.Red);
+                picture.Image = image;
+                Assert.Equal(Color.Red.ToArgb(), picture.Layout.GetPixel(5, 5).ToArgb());
+
+                Assert.Equal(Color.Lime.ToArgb(), box.Layout.GetPixel(1, 10).ToArgb());
+                var unchecked_ = Pixels(box.Layout);
+                box.Checked = true;
+                Assert.NotEqual(unchecked_, Pixels(box.Layout));
+
+                bar.Progress = 50F;
+                Assert.Equal(Color.DarkGray.ToArgb(), bar.Layout.GetPixel(10, 3).ToArgb());
+                Assert.Equal(Color.White.ToArgb(), bar.Layout.GetPixel(90, 3).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void OpaqueControlPaintsItsLayoutOnScreen()
+        {
+            var panel = new Panel { BackColor = Color.Red };
+            using (Ui.Host(100, 100, panel))
+            {
+                panel.Bounds = new Rectangle(10, 10, 50, 50);
+                panel.Refresh();
+                Ui.Pump(100);
+                using (var screen = new Bitmap(1, 1))
+                {
+                    using (var g = Graphics.FromImage(screen))
+                        g.CopyFromScreen(panel.PointToScreen(new Point(25, 25)), Point.Empty, new Size(1, 1));
+                    Assert.Equal(Color.Red.ToArgb(), screen.GetPixel(0, 0).ToArgb());
+                }
+            }
+        }
+
         internal static int[] Pixels(Bitmap bitmap)
         {
             var pixels = new int[bitmap.Width * bitmap.Height];

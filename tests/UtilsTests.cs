@@ -65,5 +65,31 @@ namespace Dallevia.MobileControls.Tests
             Utils.ScaleFactor = new SizeF(1.5F, 1.5F);
             AppDomain.CurrentDomain.SetData("scaled", new[] { Utils.ScaleX(10), Utils.ScaleY(5) });
         }
+
+        [Fact]
+        public void BitmapsAreCreatedLoadedAndDisposed()
+        {
+            using (var empty = Utils.CreateBitmap(0, 0))
+                Assert.Equal(new Size(1, 1), empty.Size);
+
+            var file = System.IO.Path.GetTempFileName();
+            try
+            {
+                using (var source = Utils.CreateBitmap(3, 2))
+                {
+                    source.SetPixel(1, 1, Color.Red);
+                    source.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+                    using (var copy = Utils.LoadBitmap(source))
+                        Assert.Equal(Color.Red.ToArgb(), copy.GetPixel(1, 1).ToArgb());
+                }
+                using (var loaded = Utils.LoadBitmap(file))
+                    Assert.Equal(Color.Red.ToArgb(), loaded.GetPixel(1, 1).ToArgb());
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+            Utils.DisposeObject(null);
+        }
     }
 }

@@ -407,6 +407,10 @@ namespace Dallevia.MobileControls.Abstracts {
         /// <param name="e"></param>
         protected sealed override void OnPaint(PaintEventArgs e) {
 
+            // A control losing focus while its window is destroyed is still refreshed, after its
+            // buffers are released.
+            if (this.IsDisposed) return;
+
             if (this.IsTransparent) {
 
                 e.Graphics.DrawImage( this.Layout, this.ClientRectangle,
