@@ -183,6 +183,7 @@ namespace Dallevia.MobileControls.Tests
                 Ui.Click(box, 10, 10);
 
                 panel.DragBy(0, -50);
+                Ui.Pump();
                 Assert.Equal(100, far.Top);
                 Assert.Equal(-50, box.Top);
                 Assert.True(box.Focused);
