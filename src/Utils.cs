@@ -139,11 +139,11 @@ namespace Dallevia.MobileControls {
 			Bitmap bmp = null;
 
 			try {
-				bmp = new Bitmap(Width, Height, PixelFormat.Format32bppRgb);
+				bmp = new Bitmap(Width, Height, PixelFormat.Format32bppArgb);
 			} catch(OutOfMemoryException) {
 				GC.Collect();
 				GC.WaitForPendingFinalizers();
-				bmp = new Bitmap(Width, Height, PixelFormat.Format32bppRgb);
+				bmp = new Bitmap(Width, Height, PixelFormat.Format32bppArgb);
 			}
 
 			return bmp;

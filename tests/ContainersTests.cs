@@ -169,7 +169,7 @@ namespace Dallevia.MobileControls.Tests
         [Fact]
         public void PanelScrollsItsChildrenAndGivesFocusBack()
         {
-            var panel = new Panel();
+            var panel = new Panel { BackColor = Color.Red };
             var box = new TextBox();
             var far = new Label { Text = "Far" };
             panel.Controls.Add(box);
@@ -189,6 +189,7 @@ namespace Dallevia.MobileControls.Tests
                 Assert.True(box.Focused);
                 panel.DragBy(0, -50);
                 Assert.Equal(70, far.Top);
+                Assert.Equal(Color.Red.ToArgb(), panel.Layout.GetPixel(50, 50).ToArgb());
 
                 var before = Pixels(panel.Layout);
                 far.Text = "Changed";
