@@ -30,7 +30,7 @@ namespace Dallevia.MobileControls.Tests
         }
 
         public List<object> Items { get { return _Items; } }
-        public int Focused { get { return _FocusedItem; } }
+        public int FocusedIndex { get { return _FocusedItem; } }
         public Rectangle View { get { return _VisibleArea; } }
 
         public override void Load(object Data)
@@ -90,16 +90,16 @@ namespace Dallevia.MobileControls.Tests
                 list.Bounds = new Rectangle(0, 0, 200, 200);
                 list.Load(3);
                 Ui.Click(list, 50, 70);
-                Assert.Equal(1, list.Focused);
+                Assert.Equal(1, list.FocusedIndex);
                 Assert.Same(list.Items[1], clicked);
 
-                Func<Keys, int> press = key => { list.DoKeyDown(new KeyEventArgs(key)); list.DoKeyUp(new KeyEventArgs(key)); return list.Focused; };
+                Func<Keys, int> press = key => { list.DoKeyDown(new KeyEventArgs(key)); list.DoKeyUp(new KeyEventArgs(key)); return list.FocusedIndex; };
                 foreach (var key in new[] { Keys.Down, Keys.Up, Keys.Left, Keys.Right, Keys.Return })
                 {
                     list.Load(3);
                     press(key);
                 }
-                Assert.Equal(-1, list.Focused);
+                Assert.Equal(-1, list.FocusedIndex);
                 list.Load(3);
                 Assert.Equal(2, press(Keys.Right));
                 Assert.Equal(0, press(Keys.Left));
