@@ -33,6 +33,7 @@ namespace Dallevia.MobileControls
 
         protected SmoothListItem(SmoothListBox Parent)
         {
+            _Parent = Parent;
             _RowNum = -1;
             _Height = Utils.ScaleY(ITEM_HEIGHT);
             // Each item starts at the bottom of the list as it stands now, so items must be

@@ -93,7 +93,13 @@ namespace Dallevia.MobileControls.Tests
                 Assert.Equal(1, list.FocusedIndex);
                 Assert.Same(list.Items[1], clicked);
 
-                Func<Keys, int> press = key => { list.DoKeyDown(new KeyEventArgs(key)); list.DoKeyUp(new KeyEventArgs(key)); return list.FocusedIndex; };
+                list.Focus();
+                Func<Keys, int> press = key =>
+                {
+                    if (key == Keys.Return) { list.DoKeyDown(new KeyEventArgs(key)); list.DoKeyUp(new KeyEventArgs(key)); }
+                    else Ui.Type(Ui.Arrows[key]);
+                    return list.FocusedIndex;
+                };
                 foreach (var key in new[] { Keys.Down, Keys.Up, Keys.Left, Keys.Right, Keys.Return })
                 {
                     list.Load(3);
@@ -223,7 +229,7 @@ namespace Dallevia.MobileControls.Tests
         }
 
         [Fact]
-        public void ListDragScrollsWithMomentumAndRequestsData()
+        public void ListScrollsByKeysAndByDragWithMomentumAndRequestsData()
         {
             var list = new List();
             int page = 0;
@@ -231,6 +237,13 @@ namespace Dallevia.MobileControls.Tests
             using (Ui.Host(200, 200, list))
             {
                 list.Bounds = new Rectangle(0, 0, 200, 200);
+                list.Load(10);
+                list.Focus();
+                foreach (var key in new[] { Keys.Down, Keys.Down, Keys.Right, Keys.Up })
+                    Ui.Type(Ui.Arrows[key]);
+                Assert.Equal(8, list.FocusedIndex);
+                Assert.True(list.View.Y > 0);
+
                 list.Load(20);
                 list.DragBy(0, -100);
                 Ui.Pump(1000);

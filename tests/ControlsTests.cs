@@ -117,13 +117,9 @@ namespace Dallevia.MobileControls.Tests
             {
                 label.Bounds = new Rectangle(0, 0, 100, 40);
                 label.Text = "One\nTwo\nThree\nFour\nFive\nSix\nSeven";
+                label.Focus();
                 var top = Pixels(label.Layout);
-                Func<Keys, int[]> press = key =>
-                {
-                    label.DoKeyDown(new KeyEventArgs(key));
-                    label.DoKeyUp(new KeyEventArgs(key));
-                    return Pixels(label.Layout);
-                };
+                Func<Keys, int[]> press = key => { Ui.Type(Ui.Arrows[key]); return Pixels(label.Layout); };
 
                 Assert.NotEqual(top, press(Keys.Down));
                 for (int i = 0; i < 5; i++) press(Keys.Down);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -14,6 +15,7 @@ namespace Dallevia.MobileControls.Tests
     {
         [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
         [DllImport("libX11.so.6")] static extern int XFlush(IntPtr display);
+        [DllImport("libX11.so.6")] static extern int XSetInputFocus(IntPtr display, IntPtr window, int revertTo, IntPtr time);
         [DllImport("libX11.so.6")] static extern byte XKeysymToKeycode(IntPtr display, IntPtr keysym);
         [DllImport("libXtst.so.6")] static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, UIntPtr delay);
         [DllImport("libXtst.so.6")] static extern int XTestFakeButtonEvent(IntPtr display, uint button, bool press, UIntPtr delay);
@@ -27,6 +29,9 @@ namespace Dallevia.MobileControls.Tests
             form.Controls.AddRange(controls);
             form.Show();
             Pump(100);
+            // Keys go to the form whatever the pointer is over, as on a device.
+            XSetInputFocus(Display, form.Handle, 1, IntPtr.Zero);
+            XFlush(Display);
             return form;
         }
 
@@ -60,6 +65,10 @@ namespace Dallevia.MobileControls.Tests
             Button(false);
         }
 
+        /// <summary>The arrow keys' X keysyms.</summary>
+        public static readonly Dictionary<Keys, int> Arrows = new Dictionary<Keys, int>
+            { { Keys.Left, 0xff51 }, { Keys.Up, 0xff52 }, { Keys.Right, 0xff53 }, { Keys.Down, 0xff54 } };
+
         /// <summary>Types X keysyms (a character's code for Latin-1, 0xff08 Backspace, 0xff09 Tab, 0xff0d Return).</summary>
         public static void Type(params int[] keysyms)
         {
@@ -69,8 +78,21 @@ namespace Dallevia.MobileControls.Tests
                 XTestFakeKeyEvent(Display, code, true, UIntPtr.Zero);
                 XTestFakeKeyEvent(Display, code, false, UIntPtr.Zero);
                 XFlush(Display);
-                Pump();
+                Loop();
             }
+        }
+
+        /// <summary>
+        /// Runs Application.Run's message loop for a moment. Unlike DoEvents it offers each key to
+        /// the focused control's IsInputKey and then to ProcessDialogKey, as a program's loop does.
+        /// </summary>
+        static void Loop(int milliseconds = 30)
+        {
+            var context = new ApplicationContext();
+            var timer = new System.Windows.Forms.Timer { Interval = milliseconds };
+            timer.Tick += (s, e) => { timer.Dispose(); context.ExitThread(); };
+            timer.Start();
+            Application.Run(context);
         }
     }
 }

@@ -616,6 +616,18 @@ namespace Dallevia.MobileControls.Abstracts {
         }
 
         /// <summary>
+        /// The arrow keys are input, as the device's d-pad keys are, so they reach OnKeyDown.
+        /// </summary>
+        protected override bool IsInputKey(Keys keyData) {
+
+            if (keyData == Keys.Up || keyData == Keys.Down || keyData == Keys.Left || keyData == Keys.Right) {
+                return true;
+            }
+
+            return base.IsInputKey(keyData);
+        }
+
+        /// <summary>
         /// This method provides the proper place in which to free managed resources.
         /// </summary>
         protected virtual void ReleaseManagedResources() {
