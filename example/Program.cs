@@ -18,7 +18,7 @@ namespace Example
         [STAThread]
         static void Main()
         {
-            var form = new Form { ClientSize = new Size(240, 320) };
+            var form = new Form { StartPosition = FormStartPosition.Manual, Location = Point.Empty, ClientSize = new Size(240, 320) };
             var controls = new ControlsFrame();
             var list = new ListFrame();
             form.Controls.Add(controls);
@@ -86,6 +86,8 @@ namespace Example
             Controls.Add(list);
             list.Bounds = new Rectangle(0, 0, 240, 320);
             list.Load(20);
+            // Keys go to the focused control, so the list takes focus whenever its frame is shown.
+            Activated += () => list.Focus();
             list.ItemClicked += item =>
             {
                 controls.Picked.Text = "Picked " + ((Item)item).Text;
