@@ -219,7 +219,7 @@ namespace Dallevia.MobileControls {
 		}
 
 		/// <summary>
-		/// Snapshots the current frame before hiding its children, sizes and shows the destination,
+		/// Snapshots the current frame before hiding its children, shows and sizes the destination,
 		/// animates between the two images, and only then swaps visibility, so no blank frame
 		/// appears.
 		/// </summary>
@@ -230,8 +230,8 @@ namespace Dallevia.MobileControls {
 			Bitmap SourceFrame = Layout;
 			HideControls();
 
-			Destination.Size = this.Size;
 			Destination.ShowControls();
+			Destination.Size = this.Size;
 
 			Animate(SourceFrame, Destination.Layout, Forward, Rect);
 

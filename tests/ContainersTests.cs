@@ -150,6 +150,32 @@ namespace Dallevia.MobileControls.Tests
         }
 
         [Fact]
+        public void SwitchFromAShorterFrameShowsTheDestinationsList()
+        {
+            var one = new Page();
+            var two = new Page();
+            var list = new List();
+            two.Controls.Add(list);
+            list.Bounds = new Rectangle(0, 0, 100, 100);
+            list.Load(3);
+            two.Bounds = new Rectangle(0, 0, 100, 100);
+            two.Visible = false;
+            using (Ui.Host(100, 100, one, two))
+            {
+                one.Bounds = new Rectangle(0, 0, 100, 60);
+                one.Show();
+                one.SwitchTo(two);
+                Ui.Pump(100);
+                using (var screen = new Bitmap(1, 1))
+                {
+                    using (var g = Graphics.FromImage(screen))
+                        g.CopyFromScreen(list.PointToScreen(new Point(50, 10)), Point.Empty, new Size(1, 1));
+                    Assert.Equal(Color.Navy.ToArgb(), screen.GetPixel(0, 0).ToArgb());
+                }
+            }
+        }
+
+        [Fact]
         public void PointerAndCodeDragsReachTheDragHandlers()
         {
             var page = new Page();
