@@ -156,9 +156,8 @@ namespace Dallevia.MobileControls.Tests
             var two = new Page();
             var list = new List();
             two.Controls.Add(list);
-            list.Bounds = new Rectangle(0, 0, 100, 100);
+            two.Bounds = list.Bounds = new Rectangle(0, 0, 100, 100);
             list.Load(3);
-            two.Bounds = new Rectangle(0, 0, 100, 100);
             two.Visible = false;
             using (Ui.Host(100, 100, one, two))
             {
@@ -166,12 +165,7 @@ namespace Dallevia.MobileControls.Tests
                 one.Show();
                 one.SwitchTo(two);
                 Ui.Pump(100);
-                using (var screen = new Bitmap(1, 1))
-                {
-                    using (var g = Graphics.FromImage(screen))
-                        g.CopyFromScreen(list.PointToScreen(new Point(50, 10)), Point.Empty, new Size(1, 1));
-                    Assert.Equal(Color.Navy.ToArgb(), screen.GetPixel(0, 0).ToArgb());
-                }
+                Assert.Equal(Color.Navy.ToArgb(), ScreenPixel(list, 50, 10));
             }
         }
 

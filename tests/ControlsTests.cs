@@ -273,12 +273,18 @@ namespace Dallevia.MobileControls.Tests
                 panel.Bounds = new Rectangle(10, 10, 50, 50);
                 panel.Refresh();
                 Ui.Pump(100);
-                using (var screen = new Bitmap(1, 1))
-                {
-                    using (var g = Graphics.FromImage(screen))
-                        g.CopyFromScreen(panel.PointToScreen(new Point(25, 25)), Point.Empty, new Size(1, 1));
-                    Assert.Equal(Color.Red.ToArgb(), screen.GetPixel(0, 0).ToArgb());
-                }
+                Assert.Equal(Color.Red.ToArgb(), ScreenPixel(panel, 25, 25));
+            }
+        }
+
+        /// <summary>The colour the screen shows at a control's point, read from the screen, not from Layout.</summary>
+        internal static int ScreenPixel(Control control, int x, int y)
+        {
+            using (var screen = new Bitmap(1, 1))
+            {
+                using (var g = Graphics.FromImage(screen))
+                    g.CopyFromScreen(control.PointToScreen(new Point(x, y)), Point.Empty, new Size(1, 1));
+                return screen.GetPixel(0, 0).ToArgb();
             }
         }
 
