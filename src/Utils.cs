@@ -69,10 +69,10 @@ namespace Dallevia.MobileControls {
 			if(bm.bmWidth >= 1) {
 				Native.GDI32.SetStretchBltMode(hScreenDC, Native.StretchMode.STRETCH_HALFTONE);
 				Native.GDI32.StretchBlt(hScreenDC, 0, 0, (int)(bm.bmWidth * 1.3), (int)(bm.bmHeight * 1.3), hBitmapDC, 0, 0, bm.bmWidth, bm.bmHeight, Native.GDI32.TernaryRasterOperations.SRCCOPY);
-				Native.SelectObject(hScreenDC, hOld);
+				Native.SelectObject(hBitmapDC, hOld);
 			}
 			Native.GDI32.DeleteDC(hBitmapDC);
-			Native.GDI32.DeleteDC(hScreenDC);
+			Native.ReleaseDC(IntPtr.Zero, hScreenDC);
 			return true;
 		}
 
@@ -215,7 +215,7 @@ namespace Dallevia.MobileControls {
 				Size sz = Size.Empty;
 
 				// The control's font is selected into its window DC for measuring and the previous
-				// font restored before the DC is released.
+				// font restored before the DC is released; the font handle is then deleted.
 				IntPtr hFont = control.Font.ToHfont();
 				IntPtr hWnd = Native.GetDC(control.Handle);
 				using(Graphics g = Graphics.FromHdc(hWnd)) {
@@ -224,6 +224,7 @@ namespace Dallevia.MobileControls {
 					Native.SelectObject(hWnd, previousFont);
 					Native.ReleaseDC(control.Handle, hWnd);
 				}
+				Native.GDI32.DeleteObject(hFont);
 
 				return sz;
 			}

@@ -55,7 +55,15 @@ typedef struct Dc {
 	struct Dc *next;
 } Dc;
 
+/* A font that SelectObject put into a window DC. Mono's Font.ToHfont() hands out the Font's own
+ * GpFont, which the Font frees itself, so DeleteObject only forgets it. */
+typedef struct FontHandle {
+	void *font;
+	struct FontHandle *next;
+} FontHandle;
+
 static Dc *dcs;
+static FontHandle *fonts;
 static int default_mode = 1;
 static void *selected_font;
 static Display *display;
@@ -155,6 +163,22 @@ int DeleteDC (void *hdc)
 	return 1;
 }
 
+/* Whether obj is a font that SelectObject has seen; with forget, it is dropped from the list. */
+static int known_font (void *obj, int forget)
+{
+	FontHandle **link, *font;
+	for (link = &fonts; *link; link = &(*link)->next)
+		if ((*link)->font == obj) {
+			if (forget) {
+				font = *link;
+				*link = font->next;
+				free (font);
+			}
+			return 1;
+		}
+	return 0;
+}
+
 void *SelectObject (void *hdc, void *obj)
 {
 	void *previous;
@@ -173,6 +197,12 @@ void *SelectObject (void *hdc, void *obj)
 
 	previous = selected_font;
 	selected_font = obj;
+	if (obj && !known_font (obj, 0)) {
+		FontHandle *font = calloc (1, sizeof (FontHandle));
+		font->font = obj;
+		font->next = fonts;
+		fonts = font;
+	}
 	return previous;
 }
 
@@ -238,6 +268,8 @@ void *CreateCompatibleBitmap (void *hdc, int width, int height)
 
 int DeleteObject (void *obj)
 {
+	if (known_font (obj, 1))
+		return 1;
 	return obj && GdipDisposeImage (obj) == 0;
 }
 
