@@ -68,7 +68,7 @@ namespace Example
             Place(new PictureBox { Image = picture }, 10, 195, 40, 40);
             Picked = Place(new Label { Text = "Nothing picked yet" }, 60, 195, 160, 40);
             var next = Place(new Button { Text = "Show the list", BackColor = Color.SteelBlue }, 10, 240, 220, 30);
-            next.Click += (s, e) => { SwitchTo(list); list.IsActive = true; };
+            next.Click += (s, e) => SwitchTo(list);
             for (int i = 1; i <= 5; i++)
                 Place(new Label { Text = "Drag up to see line " + i }, 10, 280 + i * 30, 220, 20);
             Invalidate(true);
@@ -92,7 +92,6 @@ namespace Example
             {
                 controls.Picked.Text = "Picked " + ((Item)item).Text;
                 SwitchBackTo(controls);
-                controls.IsActive = true;
             };
         }
     }

@@ -221,7 +221,7 @@ namespace Dallevia.MobileControls {
 		/// <summary>
 		/// Snapshots the current frame before hiding its children, shows and sizes the destination,
 		/// animates between the two images, and only then swaps visibility, so no blank frame
-		/// appears.
+		/// appears; the destination is then the active frame.
 		/// </summary>
 		protected void SwitchTo(Frame Destination, bool Forward, Rectangle Rect) {
 			OnDeactivated();
@@ -237,6 +237,7 @@ namespace Dallevia.MobileControls {
 
 			Destination.BringToFront(); //the destination panel will be shown
 			this.Visible = false;
+			Destination.IsActive = true;
 		}
 
 		#endregion

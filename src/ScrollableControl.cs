@@ -98,6 +98,7 @@ namespace Dallevia.MobileControls {
 					this._VisibleArea.Height,
 					GraphicsUnit.Pixel,
 					imgAttrs);
+				imgAttrs.Dispose();
 			} else {
 				// No cache yet, so fall back to a full repaint of background and live children.
 				Repaint();
@@ -156,6 +157,7 @@ namespace Dallevia.MobileControls {
 						controlRect.Height,
 						GraphicsUnit.Pixel,
 						imgAttrs);
+					imgAttrs.Dispose();
 				}
 			}
 		}
@@ -398,20 +400,23 @@ namespace Dallevia.MobileControls {
 			//the parent will scroll
 			foreach(System.Windows.Forms.Control ctrl in this.Controls) {
 				if(ctrl.Top < 0 || ctrl.Bottom > Height || ctrl.Left < 0 || ctrl.Right > Width) {
+					// Moving the top or left edge out keeps the bottom and right edges where they are.
 					if(ctrl.Top < 0) {
+						this._ControlsArea.Height += Math.Max(0, this._ControlsArea.Y - ctrl.Top);
 						this._ControlsArea.Y = Math.Min(this._ControlsArea.Y,
 							ctrl.Top);
 					}
 					if(ctrl.Bottom > Height) {
 						this._ControlsArea.Height = Math.Max(this._ControlsArea.Height,
-							ctrl.Bottom);
+							ctrl.Bottom - this._ControlsArea.Y);
 					}
 					if(ctrl.Left < 0) {
+						this._ControlsArea.Width += Math.Max(0, this._ControlsArea.X - ctrl.Left);
 						this._ControlsArea.X = Math.Min(this._ControlsArea.Left,
 							ctrl.Left);
 					}
 					if(ctrl.Right > Width) {
-						this._ControlsArea.Width = Math.Max(this._ControlsArea.Width, ctrl.Right);
+						this._ControlsArea.Width = Math.Max(this._ControlsArea.Width, ctrl.Right - this._ControlsArea.X);
 					}
 				}
 			}

@@ -186,6 +186,7 @@ namespace Dallevia.MobileControls
                 }
 
                 OnItemClicked(_Items[_FocusedItem]);
+                Cursor.Current = Cursors.Default;
                 return;
             }
             else if (e.KeyData == Keys.Left)

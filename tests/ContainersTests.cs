@@ -126,6 +126,11 @@ namespace Dallevia.MobileControls.Tests
                 list.Load(null);
                 list.Refresh();
                 Assert.Contains(Pixels(list.Layout), c => Color.FromArgb(c).R < 100);
+
+                // Loading rows invalidates the list, which then shows them, not its old buffer.
+                list.Load(3);
+                Ui.Pump(100);
+                Assert.Equal(Color.White.ToArgb(), ScreenPixel(list, 50, 10));
             }
         }
 
@@ -134,6 +139,8 @@ namespace Dallevia.MobileControls.Tests
         {
             var one = new Page { BackColor = Color.Red };
             var two = new Page { BackColor = Color.Blue };
+            // A child below the frame makes it draggable, so it keeps a cached picture of its children.
+            one.Controls.Add(new Label { Bounds = new Rectangle(0, 150, 10, 10) });
             using (Ui.Host(100, 100, one, two))
             {
                 one.Bounds = new Rectangle(0, 0, 100, 100);
@@ -141,8 +148,10 @@ namespace Dallevia.MobileControls.Tests
                 foreach (var efect in new[] { AnimationEfect.Slide, AnimationEfect.ShrinkStretch, AnimationEfect.HideShow, AnimationEfect.None })
                 {
                     one.Efect = two.Efect = efect;
+                    one.Invalidate();
                     one.SwitchTo(two);
                     Assert.Equal(Pixels(two.Layout), Pixels(one.Shown));
+                    two.Invalidate();
                     two.SwitchBackTo(one);
                     Assert.Equal(Pixels(one.Layout), Pixels(two.Shown));
                 }
@@ -189,6 +198,9 @@ namespace Dallevia.MobileControls.Tests
 
                 page.DragBy(0, 20);
                 Assert.Equal(new[] { 0, 2, 4, 8, 6, 1000 }, page.Drags.Select(p => p.Y));
+                page.DragStart();
+                page.DragEnd();
+                Assert.False(page.IsDragging);
             }
         }
 
@@ -221,6 +233,28 @@ namespace Dallevia.MobileControls.Tests
                 far.Text = "Changed";
                 panel.UpdateControlsBitmap(far);
                 Assert.NotEqual(before, Pixels(panel.Layout));
+            }
+        }
+
+        [Fact]
+        public void PanelScrollsToChildrenBeyondEveryEdge()
+        {
+            // Whichever is added first, a child above and left of the panel keeps the one below
+            // and right of it in reach.
+            foreach (var nearFirst in new[] { true, false })
+            {
+                var panel = new Panel();
+                var near = new Label { Text = "Above and left" };
+                var far = new Label { Text = "Below and right" };
+                panel.Controls.AddRange(nearFirst ? new Control[] { near, far } : new Control[] { far, near });
+                using (Ui.Host(100, 100, panel))
+                {
+                    near.Bounds = new Rectangle(-50, -50, 30, 20);
+                    far.Bounds = new Rectangle(150, 150, 20, 20);
+                    panel.Bounds = new Rectangle(0, 0, 100, 100);
+                    panel.DragBy(-100, -100);
+                    Assert.Equal(new Point(70, 70), far.Location);
+                }
             }
         }
 
@@ -302,16 +336,14 @@ namespace Dallevia.MobileControls.Tests
 
                 one.SwitchTo(two);
                 Assert.False(one.Visible || one.IsActive);
-                Assert.True(two.Visible);
+                Assert.True(two.Visible && two.IsActive);
                 Assert.Equal("deactivated", log.Last());
-                two.IsActive = true;
                 InputPanel.Visible = true;
                 Assert.Equal(InputPanel.Instance.VisibleDesktop.Height, two.Height);
 
                 two.SwitchBackTo(one);
-                Assert.False(two.Visible);
+                Assert.False(two.Visible || two.IsActive);
                 Assert.True(one.Visible);
-                one.IsActive = true;
                 Assert.Equal("activated", log.Last());
                 one.Dispose();
                 Assert.Equal("closed", log.Last());

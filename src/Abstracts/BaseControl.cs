@@ -26,6 +26,7 @@ namespace Dallevia.MobileControls.Abstracts {
         bool _InRecursion;
         Padding _BackgroundPadding;
         Font _Font;                             // Holds the font given through the Font setter
+        BaseControl _ParentControl;             // Holds the parent whose BackgroundChanged is handled
 
         int _FPS = 6;
         int _AnimationTime = 100;
@@ -417,6 +418,9 @@ namespace Dallevia.MobileControls.Abstracts {
                     new Rectangle(0, 0, this.OffscreenBitmap.Width, this.OffscreenBitmap.Height), GraphicsUnit.Pixel);
             }
             else {
+                // A buffer made stale by Invalidate is rebuilt first, as Layout does for a
+                // transparent control.
+                if (!this.IsPainted) this.Repaint(true);
                 e.Graphics.DrawImage(this.OffscreenBitmap, this.ClientRectangle,
                     new Rectangle(0, 0, this.OffscreenBitmap.Width, this.OffscreenBitmap.Height), GraphicsUnit.Pixel);
             }
@@ -495,8 +499,8 @@ namespace Dallevia.MobileControls.Abstracts {
 
             if (this.IsDisposed) return;
 
-            // Controls that cannot take focus pass mouse input up to a BaseControl parent, so that
-            // parent handles the drag instead.
+            // Controls that cannot take focus pass mouse input up to a BaseControl parent, in its
+            // coordinates, so that parent handles the drag instead.
             if (this.CanGetFocus) {
 
                 base.OnMouseDown(e);
@@ -515,7 +519,7 @@ namespace Dallevia.MobileControls.Abstracts {
                 BaseControl p = this.Parent as BaseControl;
 
                 if (p != null) {
-                    p.OnMouseDown(e);
+                    p.OnMouseDown(new MouseEventArgs(e.Button, e.Clicks, e.X + this.Left, e.Y + this.Top, e.Delta));
                 }
                 else {
                     base.OnMouseDown(e);
@@ -563,7 +567,7 @@ namespace Dallevia.MobileControls.Abstracts {
                 BaseControl p = this.Parent as BaseControl;
 
                 if (p != null) {
-                    p.OnMouseMove(e);
+                    p.OnMouseMove(new MouseEventArgs(e.Button, e.Clicks, e.X + this.Left, e.Y + this.Top, e.Delta));
                 }
                 else {
                     base.OnMouseMove(e);
@@ -596,7 +600,7 @@ namespace Dallevia.MobileControls.Abstracts {
                 BaseControl p = this.Parent as BaseControl;
 
                 if (p != null) {
-                    p.OnMouseUp(e);
+                    p.OnMouseUp(new MouseEventArgs(e.Button, e.Clicks, e.X + this.Left, e.Y + this.Top, e.Delta));
                 }
                 else {
                     base.OnMouseUp(e);
@@ -638,8 +642,8 @@ namespace Dallevia.MobileControls.Abstracts {
                 (this.Parent as BaseControl).BackgroundChanged -= new EventHandler(Parent_BackgroundChanged);
             }
 
-            // Release Controls
-            foreach (BaseControl item in this.Controls) {
+            // Release Controls: each child leaves the collection as it is disposed, so a copy is walked
+            foreach (Control item in new System.Collections.ArrayList(this.Controls)) {
                 item.Dispose();
             }
 
@@ -872,7 +876,7 @@ namespace Dallevia.MobileControls.Abstracts {
             if (this.IsDraggable) {
 
                 // Ends the drag at the last position reached. If no move happened, it calls
-                // OnDragEnd directly at (0,0) without a mouse-up.
+                // OnDragEnd directly at (0,0) without a mouse-up, and the drag is over too.
                 if (draggedValue != Point.Empty) {
 
                     this.OnMouseUp(
@@ -885,6 +889,7 @@ namespace Dallevia.MobileControls.Abstracts {
                 else {
 
                     this.OnDragEnd(new MouseEventArgs(MouseButtons.Left, 0, 0, 0, 0));
+                    this.IsDragging = false;
                 }
 
             }
@@ -939,9 +944,13 @@ namespace Dallevia.MobileControls.Abstracts {
 
         /// <summary>
         /// Subscribes to a BaseControl parent's background changes so a transparent child can keep
-        /// copying its pixels. ReleaseManagedResources removes the handler again.
+        /// copying its pixels. A change of parent or ReleaseManagedResources removes the handler
+        /// again.
         /// </summary>
         protected override void OnParentChanged(EventArgs e) {
+
+            if (_ParentControl != null) _ParentControl.BackgroundChanged -= new EventHandler(Parent_BackgroundChanged);
+            _ParentControl = this.Parent as BaseControl;
 
             if (this.Parent is BaseControl) {
 
@@ -1073,6 +1082,11 @@ namespace Dallevia.MobileControls.Abstracts {
             if (Source == null) throw new ArgumentNullException("Source");
             if (Destination == null) throw new ArgumentNullException("Destination");
 
+            // The frames are drawn straight into the buffer, so it counts as painted while they
+            // play and OnPaint shows each one instead of rebuilding the layout over it.
+            bool painted = this.IsPainted;
+            this.IsPainted = true;
+
             switch (this.Efect) {
 
                 case AnimationEfect.Slide: {
@@ -1116,6 +1130,7 @@ namespace Dallevia.MobileControls.Abstracts {
 
             }// end switch
 
+            this.IsPainted = painted;
         }
 
         #region Slide Efect
