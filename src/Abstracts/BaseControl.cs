@@ -17,7 +17,7 @@ namespace Dallevia.MobileControls.Abstracts {
         bool _IsDraggable;
         Bitmap _Background;
 
-        bool _IsPpainted;                       // Holds whether this instance is painted
+        bool _IsPainted;                        // Holds whether this instance is painted
         Bitmap _BackgroundBitmap;               // Holds a reference to the Background Bitmap object
         Bitmap _OffscreenBitmap;                // Holds a reference to the Offscreen Bitmap object
         Graphics _OffscreenGraphics;            // Holds a reference to the Offscreen Graphics object
@@ -145,8 +145,8 @@ namespace Dallevia.MobileControls.Abstracts {
 
         protected bool IsPainted {
 
-            get { return _IsPpainted; }
-            set { _IsPpainted = value; }
+            get { return _IsPainted; }
+            set { _IsPainted = value; }
         }
 
         #region Public Constants
