@@ -110,17 +110,17 @@ namespace Dallevia.MobileControls
             {
                 var ItemTop = this.ItemTop(ItemIndex);
 
-                var IIRect = new Rectangle();
-                IIRect.X = 0;
-                IIRect.Y = ItemTop;
-                IIRect.Width = this.Width - Utils.ScaleX(1);
-                IIRect.Height = ItemHeight - Utils.ScaleY(4);
+                var ItemRect = new Rectangle();
+                ItemRect.X = 0;
+                ItemRect.Y = ItemTop;
+                ItemRect.Width = this.Width - Utils.ScaleX(1);
+                ItemRect.Height = ItemHeight - Utils.ScaleY(4);
 
                 var VisibleArea = _VisibleArea;
                 VisibleArea.Y += (int)Math.Round(ItemHeight * 0.7);
                 VisibleArea.Height -= (int)Math.Round(ItemHeight * 1.4);
 
-                return VisibleArea.IntersectsWith(IIRect);
+                return VisibleArea.IntersectsWith(ItemRect);
             }
             else
                 return false;

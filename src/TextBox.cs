@@ -148,8 +148,8 @@ namespace Dallevia.MobileControls
             if (this.MultiLine)
             {
                 rect.Width -= 1; rect.Height -= 1;
-                using (var BlackPen = new Pen(Color.Silver))
-                    g.DrawRectangle(BlackPen, rect);
+                using (var SilverPen = new Pen(Color.Silver))
+                    g.DrawRectangle(SilverPen, rect);
 
                 rect.Inflate(-1, -1);
                 using (var WhitePen = new Pen(Color.White))

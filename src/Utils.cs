@@ -217,12 +217,12 @@ namespace Dallevia.MobileControls {
 				// The control's font is selected into its window DC for measuring and the previous
 				// font restored before the DC is released; the font handle is then deleted.
 				IntPtr hFont = control.Font.ToHfont();
-				IntPtr hWnd = Native.GetDC(control.Handle);
-				using(Graphics g = Graphics.FromHdc(hWnd)) {
-					IntPtr previousFont = Native.SelectObject(hWnd, hFont);
+				IntPtr hDC = Native.GetDC(control.Handle);
+				using(Graphics g = Graphics.FromHdc(hDC)) {
+					IntPtr previousFont = Native.SelectObject(hDC, hFont);
 					sz = Native.MeasureString(g, text, rect, control is TextBox);
-					Native.SelectObject(hWnd, previousFont);
-					Native.ReleaseDC(control.Handle, hWnd);
+					Native.SelectObject(hDC, previousFont);
+					Native.ReleaseDC(control.Handle, hDC);
 				}
 				Native.GDI32.DeleteObject(hFont);
 
