@@ -87,10 +87,9 @@ namespace Dallevia.MobileControls
             try
             {
 
-                var ButtonSize = this.Size;
                 // The bitmap is twice the control height: the top half is the normal look and the
                 // bottom half the pressed look, chosen in OnDrawBackground.
-                Buttonbitmap = Utils.CreateBitmap(ButtonSize.Width,
+                Buttonbitmap = Utils.CreateBitmap(this.Size.Width,
                     this.Size.Height * 2);
 
                 using (Graphics g = Graphics.FromImage(Buttonbitmap))

@@ -992,9 +992,7 @@ namespace Dallevia.MobileControls.Abstracts {
 
             try {
 
-                Size size = this.Size;
-
-                backbuffer = Utils.CreateBitmap(size.Width, this.Size.Height);
+                backbuffer = Utils.CreateBitmap(this.Size.Width, this.Size.Height);
                 using (Graphics g = Graphics.FromImage(backbuffer)) {
 
                     g.Clear(this.BackColor);
@@ -1024,13 +1022,10 @@ namespace Dallevia.MobileControls.Abstracts {
 
                         if (parent != null) {
 
-                            Padding parentPadding = parent.BackgroundPadding;
-
                             Bitmap parentBackgroundImage = parent.BackgroundBitmap;
 
                             // Reads the part of the parent's background under this control,
-                            // shifted by this control's own padding. parentPadding is read but not
-                            // applied.
+                            // shifted by this control's own padding.
                             Rectangle source = new Rectangle(this.Left + padding.Left,
                                     this.Top + padding.Top,
                                     this.Width - padding.Right,
@@ -1149,19 +1144,17 @@ namespace Dallevia.MobileControls.Abstracts {
 
             using (Bitmap backbuffer = Utils.CreateBitmap(Source.Width * 2, Source.Height)) {
 
-                Rectangle rect = new Rectangle(Rect.X, Rect.Y, Rect.Width, Rect.Height);
-
                 using (Graphics g = Graphics.FromImage(backbuffer)) {
 
                     if (Forward) {
 
-                        g.DrawImage(Source, rect.Left, rect.Top, rect, GraphicsUnit.Pixel);
-                        g.DrawImage(Destination, rect.Right, rect.Top, rect, GraphicsUnit.Pixel);
+                        g.DrawImage(Source, Rect.Left, Rect.Top, Rect, GraphicsUnit.Pixel);
+                        g.DrawImage(Destination, Rect.Right, Rect.Top, Rect, GraphicsUnit.Pixel);
                     }
                     else {
 
-                        g.DrawImage(Destination, rect.Left, rect.Top, rect, GraphicsUnit.Pixel);
-                        g.DrawImage(Source, rect.Right, rect.Top, rect, GraphicsUnit.Pixel);
+                        g.DrawImage(Destination, Rect.Left, Rect.Top, Rect, GraphicsUnit.Pixel);
+                        g.DrawImage(Source, Rect.Right, Rect.Top, Rect, GraphicsUnit.Pixel);
                     }
                 }
 
@@ -1184,9 +1177,7 @@ namespace Dallevia.MobileControls.Abstracts {
 
                     this.Refresh();
 
-                    int timeTemp = AnimationTime / FPS;
-
-                    System.Threading.Thread.Sleep(timeTemp);
+                    System.Threading.Thread.Sleep(AnimationTime / FPS);
                 }
             }
         }// end SlideEffect
@@ -1233,9 +1224,7 @@ namespace Dallevia.MobileControls.Abstracts {
 
                         this.Refresh();
 
-                        int timeTemp = AnimationTime / FPS;
-
-                        System.Threading.Thread.Sleep(timeTemp);
+                        System.Threading.Thread.Sleep(AnimationTime / FPS);
 
                     }// end for 0
 
@@ -1259,9 +1248,7 @@ namespace Dallevia.MobileControls.Abstracts {
 
                         this.Refresh();
 
-                        int timeTemp = AnimationTime / FPS;
-
-                        System.Threading.Thread.Sleep(timeTemp);
+                        System.Threading.Thread.Sleep(AnimationTime / FPS);
 
                     }// end for 1
 
