@@ -47,7 +47,7 @@ namespace Dallevia.MobileControls.Tests
             var row = (SmoothListItem)item;
             var g = ControlsGraphics ?? OffscreenGraphics;
             using (var brush = new SolidBrush(_Items.IndexOf(item) == _FocusedItem ? Color.Navy : Color.White))
-                g.FillRectangle(brush, 0, row.Top - (ControlsGraphics == null ? _VisibleArea.Y : 0), Width, row.Height - 2);
+                g.FillRectangle(brush, 0, row.Top - (ControlsGraphics == null ? _VisibleArea.Y : 0), Width, row.Height - SPACING);
         }
 
         public void Request(int page) { OnDataRequested(page); }
